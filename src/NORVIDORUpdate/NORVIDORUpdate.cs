@@ -145,6 +145,7 @@ namespace GalleDex.NORVIDORUpdate
             try
             {
                 this.curPath = System.Windows.Forms.Application.StartupPath + Path.DirectorySeparatorChar;
+                this.rootPath = System.Windows.Forms.Application.StartupPath;
                 xd = new XmlDocument();
                 xd.Load(this.curPath + "NORVIDORAppUpdater.xml");
 
