@@ -61,6 +61,9 @@ namespace GalleDex.UC
             launcher.Invoke(new MethodInvoker(launcher.Close));
         }
 
+        /// <summary>
+        /// Sets up the whole update: its new version and total size
+        /// </summary>
         private void updater_Updating(object sender, UpdaterEventArgs e)
         {
             Invoke(new MethodInvoker(delegate
@@ -71,6 +74,9 @@ namespace GalleDex.UC
             }));
         }
 
+        /// <summary>
+        /// Shows the current file and the bytes of it received so far
+        /// </summary>
         private void updater_ByteDownloaded(object sender, UpdaterEventArgs e)
         {
             Invoke(new MethodInvoker(delegate
@@ -81,6 +87,9 @@ namespace GalleDex.UC
             }));
         }
 
+        /// <summary>
+        /// Advances the whole update by the finished file
+        /// </summary>
         private void updater_FileDownloaded(object sender, UpdaterEventArgs e)
         {
             Invoke(new MethodInvoker(delegate
@@ -89,6 +98,9 @@ namespace GalleDex.UC
             }));
         }
 
+        /// <summary>
+        /// Says the update is done
+        /// </summary>
         private void updater_Updated(object sender, UpdaterEventArgs e)
         {
             Invoke(new MethodInvoker(delegate
@@ -97,6 +109,9 @@ namespace GalleDex.UC
             }));
         }
 
+        /// <summary>
+        /// Says the update failed; e may be null
+        /// </summary>
         private void updater_FailedUpdate(object sender, UpdaterEventArgs e)
         {
             Invoke(new MethodInvoker(delegate
