@@ -150,24 +150,25 @@ namespace GalleDex.Tests
         [Fact]
         public void IncrementalUpdateFetchesOnlyChangedFiles()
         {
-            Publish(app, "1.0.0.0", "True", "False", new[] { "", "a.txt", "old a" }, new[] { "data\\", "b.txt", "local" });
-            Publish(server, "1.0.0.1", "False", "False", new[] { "", "a.txt", "changed a" }, new[] { "data\\", "b.txt", "serve" });
+            Publish(app, "1.0.0.9", "True", "False", new[] { "", "a.txt", "old a" }, new[] { "data\\", "b.txt", "local" }, new[] { "data", "c.txt", "old c" });
+            Publish(server, "1.0.0.10", "False", "False", new[] { "", "a.txt", "changed a" }, new[] { "data\\", "b.txt", "serve" }, new[] { "data", "c.txt", "changed c" });
 
             Run();
 
             Assert.Equal("changed a", Read("a.txt"));
             Assert.Equal("local", Read("data", "b.txt"));
-            Assert.Equal("1.0.0.1", Local("Version"));
+            Assert.Equal("changed c", Read("data", "c.txt"));
+            Assert.Equal("1.0.0.10", Local("Version"));
             Assert.Equal("True", Local("Updated"));
         }
 
         [Theory]
         [InlineData("2.0.0.0", "True", "False", false)]   // major version step
-        [InlineData("1.0.0.1", "False", "False", false)]  // last update left unfinished
-        [InlineData("1.0.0.1", "True", "True", true)]     // Sync release
+        [InlineData("1.0.0.10", "False", "False", false)] // last update left unfinished
+        [InlineData("1.0.0.10", "True", "True", true)]    // Sync release after a Sync release
         public void FullDownloadBranchesFetchEveryFile(string serverVersion, string localUpdated, string serverSync, bool wipes)
         {
-            Publish(app, "1.0.0.0", localUpdated, "False", new[] { "", "a.txt", "old a" }, new[] { "data\\", "b.txt", "old b" });
+            Publish(app, "1.0.0.9", localUpdated, serverSync, new[] { "", "a.txt", "old a" }, new[] { "data\\", "b.txt", "old b" });
             Publish(server, serverVersion, "False", serverSync, new[] { "", "a.txt", "new a" }, new[] { "data\\", "b.txt", "new b" });
             File.WriteAllText(Path.Combine(app, "stray.txt"), "stray");
 

@@ -222,7 +222,7 @@ namespace GalleDex.NORVIDORUpdate
                         {
                             CheckRunFile(xnl);			//프로그램이 실행중이면 우선 닫기
                             Thread.Sleep(300);
-                            if ((currentSync == "False") || (string.Compare(newVersion, currentVersion) >= 0))
+                            if ((currentSync == "False") || (new Version(newVersion).CompareTo(new Version(currentVersion)) >= 0))
                             {
                                 // 전에 있던 파일, 폴더 모두 삭제
                                 DeleteAllFile(curPath);
@@ -230,7 +230,7 @@ namespace GalleDex.NORVIDORUpdate
                                 GetAllFile(xnl);
                             }
                         }
-                        else if (string.Compare(newVersion, currentVersion) >= 0) // 같거나 큰 버전일 시
+                        else if (new Version(newVersion).CompareTo(new Version(currentVersion)) >= 0) // 같거나 큰 버전일 시
                         {
                             UpdateTotalSize(xnl);
                             CheckRunFile(xnl);			//프로그램이 실행중이면 우선 닫기
@@ -244,7 +244,7 @@ namespace GalleDex.NORVIDORUpdate
                                     XmlNode xn = (XmlNode)this.updateNode[j];
 
                                     newPath = EnsureUnderAppFolder(curPath + xn.Attributes["Folder"].Value.ToString());
-                                    string appFile = EnsureUnderAppFolder(newPath + xn.FirstChild.Value);
+                                    string appFile = EnsureUnderAppFolder(Path.Combine(newPath, xn.FirstChild.Value));
                                     if (!Directory.Exists(newPath))
                                         Directory.CreateDirectory(newPath);
 
@@ -273,11 +273,11 @@ namespace GalleDex.NORVIDORUpdate
                         LogMessage(e, "StartUpdate");
                         try
                         {
-                            if (Directory.Exists(newPath))
-                                Directory.Delete(newPath);
-
                             if (File.Exists(curPath + "update.xml"))
                                 File.Delete(curPath + "update.xml");
+
+                            if (Directory.Exists(newPath))
+                                Directory.Delete(newPath);
                             
                             throw new ApplicationException("Could not update application", e);
                         }
@@ -317,6 +317,7 @@ namespace GalleDex.NORVIDORUpdate
             }
             else
             {
+                args = new UpdaterEventArgs();
                 FailedUpdate(this, args);
             }
         }
@@ -668,7 +669,7 @@ namespace GalleDex.NORVIDORUpdate
                 else
                     curFolder = curPath;
 
-                string curPath2 = curFolder + fileName;
+                string curPath2 = Path.Combine(curFolder, fileName);
 
                 if (oldSize != Double.Parse(size) || (string.Compare(createTime, oldCT) > 0))
                 {

@@ -110,7 +110,7 @@ namespace GalleDex.UC
         }
 
         /// <summary>
-        /// Says the update failed; e may be null
+        /// Says the update failed
         /// </summary>
         private void updater_FailedUpdate(object sender, UpdaterEventArgs e)
         {
