@@ -71,7 +71,7 @@ namespace GalleDex.NORVIDORUpdate
         /// update2.xml current TotalSize info
         /// </summary>
         private double NewTotalSize;
-        #endregion update.xml
+        #endregion update2.xml
 
         /// <summary>
         /// Indicates of product has been updated
