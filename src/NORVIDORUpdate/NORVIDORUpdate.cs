@@ -243,7 +243,7 @@ namespace GalleDex.NORVIDORUpdate
                                 {
                                     XmlNode xn = (XmlNode)this.updateNode[j];
 
-                                    newPath = EnsureUnderAppFolder(curPath + xn.Attributes["Folder"].Value.ToString());
+                                    newPath = EnsureUnderAppFolder(curPath + xn.Attributes["Folder"].Value);
                                     string appFile = EnsureUnderAppFolder(Path.Combine(newPath, xn.FirstChild.Value));
                                     if (!Directory.Exists(newPath))
                                         Directory.CreateDirectory(newPath);
@@ -251,12 +251,12 @@ namespace GalleDex.NORVIDORUpdate
                                     #region args
                                     args.AppPath = newPath;
                                     args.CurrentFile = xn.FirstChild.Value;
-                                    args.FileSize = Convert.ToDouble(xn.Attributes["Size"].Value.ToString());
+                                    args.FileSize = Convert.ToDouble(xn.Attributes["Size"].Value);
                                     args.BytesDownload = 0.0;
                                     #endregion
 
                                     // Download the file 
-                                    loader.GetServerFile(appFile, downloadLocation + "/" + xn.Attributes["Folder"].Value.ToString() + "/" + xn.FirstChild.Value);
+                                    loader.GetServerFile(appFile, downloadLocation + "/" + xn.Attributes["Folder"].Value + "/" + xn.FirstChild.Value);
                                     FileDownloaded(this, args);
                                 }
                                 File.Copy(curPath + "update2.xml", curPath + "update.xml", true);
@@ -457,7 +457,7 @@ namespace GalleDex.NORVIDORUpdate
         {
             foreach (XmlNode xn in xnl)
             {
-                newPath = curPath + xn.Attributes["Folder"].Value.ToString();
+                newPath = curPath + xn.Attributes["Folder"].Value;
                 if (Directory.Exists(newPath))
                 {
                     switch (xn.FirstChild.Value.Substring(xn.FirstChild.Value.Length - 3).ToUpper())
@@ -558,10 +558,10 @@ namespace GalleDex.NORVIDORUpdate
             foreach (XmlNode xn in xnl)
             {
                                
-                if (xn.Attributes["Folder"].Value.ToString() == "")
+                if (xn.Attributes["Folder"].Value == "")
                     newPath = curPath;
                 else
-                    newPath = EnsureUnderAppFolder(curPath + xn.Attributes["Folder"].Value.ToString() + Path.DirectorySeparatorChar);
+                    newPath = EnsureUnderAppFolder(curPath + xn.Attributes["Folder"].Value + Path.DirectorySeparatorChar);
                 string appFile = EnsureUnderAppFolder(newPath + xn.FirstChild.Value);
                 if (!Directory.Exists(newPath))
                     Directory.CreateDirectory(newPath);
@@ -569,24 +569,24 @@ namespace GalleDex.NORVIDORUpdate
                 #region args
                 args.AppPath = newPath;
                 args.CurrentFile = xn.FirstChild.Value;
-                args.FileSize = Convert.ToDouble(xn.Attributes["Size"].Value.ToString());
+                args.FileSize = Convert.ToDouble(xn.Attributes["Size"].Value);
                 args.BytesDownload = 0.0;
                 #endregion
 
                 string tPath;
-                if (xn.Attributes["Folder"].Value.ToString() == "")
+                if (xn.Attributes["Folder"].Value == "")
                 {                   
                     tPath = downloadLocation;
                 }
                 else
                 {
-                    if (xn.Attributes["Folder"].Value.ToString().Split('\\').Length > 0)
+                    if (xn.Attributes["Folder"].Value.Split('\\').Length > 0)
                     {
-                        string mPath = xn.Attributes["Folder"].Value.ToString().Replace("\\", "/");
+                        string mPath = xn.Attributes["Folder"].Value.Replace("\\", "/");
                         tPath = downloadLocation + "/" + mPath;
                     }
                     else
-                        tPath = downloadLocation + "/" + xn.Attributes["Folder"].Value.ToString();
+                        tPath = downloadLocation + "/" + xn.Attributes["Folder"].Value;
                 }
                 // Download the file 
                 loader.GetServerFile(appFile, tPath + "/" + xn.FirstChild.Value);
