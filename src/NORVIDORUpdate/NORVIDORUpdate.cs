@@ -669,7 +669,7 @@ namespace GalleDex.NORVIDORUpdate
                 else
                     curFolder = curPath;
 
-                string curPath2 = Path.Combine(curFolder, fileName);
+                string curFile = Path.Combine(curFolder, fileName);
 
                 if (oldSize != Double.Parse(size) || (string.Compare(createTime, oldCT) > 0))
                 {
@@ -677,7 +677,7 @@ namespace GalleDex.NORVIDORUpdate
                 }
                 else
                 {
-                    if (!Directory.Exists(curFolder) || !File.Exists(curPath2))
+                    if (!Directory.Exists(curFolder) || !File.Exists(curFile))
                     {
                         return true;
                     }
